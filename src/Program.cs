@@ -17,8 +17,8 @@ namespace defloration
         {
             // Drops the last path segment, so the search runs in the parent of the executable's
             // folder; e.g. C:\tools\bin becomes C:\tools.
-            string[] obj = _DIRECTORY.Split('\\');
-            string to_replace = "\\" + obj[obj.Length - 1];
+            string[] obj = _DIRECTORY.Split(Path.DirectorySeparatorChar);
+            string to_replace = Path.DirectorySeparatorChar + obj[obj.Length - 1];
             // Replace removes every occurrence, so a folder name repeated earlier in the path
             // would also be cut out.
             _DIRECTORY = _DIRECTORY.Replace(to_replace, "");
@@ -68,7 +68,7 @@ namespace defloration
 
         static string GetFileName(string path)
         {
-            string[] obj = path.Split('\\');
+            string[] obj = path.Split(Path.DirectorySeparatorChar);
             return obj[obj.Length - 1];
         }
 
@@ -84,7 +84,7 @@ namespace defloration
         {
             try
             {
-                string newFileName = _DIRECTORY + "\\" + name + "." + _TARGET_EXTENSION;
+                string newFileName = _DIRECTORY + Path.DirectorySeparatorChar + name + "." + _TARGET_EXTENSION;
                 var svgDocument = SvgDocument.Open(file);
                 // The first render serves only to read the drawing's natural size for the second
                 // render.
