@@ -19,9 +19,7 @@ namespace defloration
             // folder; e.g. C:\tools\bin becomes C:\tools.
             string[] obj = _DIRECTORY.Split(Path.DirectorySeparatorChar);
             string to_replace = Path.DirectorySeparatorChar + obj[obj.Length - 1];
-            // Replace removes every occurrence, so a folder name repeated earlier in the path
-            // would also be cut out.
-            _DIRECTORY = _DIRECTORY.Replace(to_replace, "");
+            _DIRECTORY = _DIRECTORY.Substring(0, _DIRECTORY.Length - to_replace.Length);
 
             string[] __FILES = GetFilesInDirectory();
             int __TOTAL_FILES = __FILES.Length;
@@ -74,9 +72,8 @@ namespace defloration
 
         static bool FileExists(string file)
         {
-            // Looks for the raster beside the drawing; Replace swaps every ".svg" in the path, not
-            // only the extension.
-            string newFileName = file.Replace("."+_SEARCH_EXTENSION, "." + _TARGET_EXTENSION);
+            // Looks for the raster beside the drawing.
+            string newFileName = Path.ChangeExtension(file, _TARGET_EXTENSION);
             return File.Exists(newFileName);
         }
 
@@ -108,15 +105,14 @@ namespace defloration
         {
             Console.BackgroundColor = ConsoleColor.DarkGreen;
             Console.Write(message);
-            // Resets to black rather than the previous colour, so later output is always on black.
-            Console.BackgroundColor = ConsoleColor.Black;
+            Console.ResetColor();
         }
 
         static void outputError(String message)
         {
             Console.BackgroundColor = ConsoleColor.DarkRed;
             Console.Write(message);
-            Console.BackgroundColor = ConsoleColor.Black;
+            Console.ResetColor();
         }
     }
 }

@@ -3,7 +3,7 @@
 set -u
 BUILD="$(cd "$(dirname "$0")/.." && pwd)/src/bin/Release/net48"
 TMP=$(mktemp -d)
-trap 'find "$TMP" -name "*.svg" -delete; sleep 2; rm -rf "$TMP"' EXIT
+trap 'find "$TMP" -type f -name "*.svg" -delete; sleep 2; rm -rf "$TMP"' EXIT
 passed=0; failed=0; errors=""
 
 lay() { mkdir -p "$1/bin" && cp -r "$BUILD"/. "$1/bin"; }
@@ -13,7 +13,7 @@ check() { [ "$2" = "$3" ] || errors+="  $1: got '$2', want '$3'"$'\n'; }
 waitfor() { for _ in $(seq 120); do eval "$1" && return 0; sleep 0.5; done; return 1; }
 
 test_conversion() {
-    local d="$TMP/conv"; lay "$d"; lay "$TMP/empty"
+    local d="$TMP/bin/art.svg"; lay "$d"; lay "$TMP/empty"
     svg "$d" a 40 30; svg "$d" b 25 60; svg "$d" c 10 10; echo keep > "$d/c.png"
     out=$(cd / && timeout 60 mono "$d/bin/Program.exe"); check "exit code" "$?" 0
     check "OK for a" "$(grep -c "CONVERTENDO a (DIR: $d/a.svg) ... OK" <<< "$out")" 1
