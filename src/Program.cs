@@ -33,7 +33,7 @@ namespace defloration
             while (__TOTAL_FILES > i)
             {
                 string fileName = GetFileName(__FILES[i]);
-                fileName = fileName.Replace(".svg", "");
+                fileName = Path.GetFileNameWithoutExtension(fileName);
                 Console.Write("CONVERTENDO " + fileName + " (DIR: " + __FILES[i] + ") ... ");
 
                 if (!(FileExists(__FILES[i])))
