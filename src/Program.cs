@@ -17,8 +17,8 @@ namespace defloration
         {
             // Drops the last path segment, so the search runs in the parent of the executable's
             // folder; e.g. C:\tools\bin becomes C:\tools.
-            string[] obj = _DIRECTORY.Split(Path.DirectorySeparatorChar);
-            string to_replace = Path.DirectorySeparatorChar + obj[obj.Length - 1];
+            string[] segments = _DIRECTORY.Split(Path.DirectorySeparatorChar);
+            string to_replace = Path.DirectorySeparatorChar + segments[segments.Length - 1];
             _DIRECTORY = _DIRECTORY.Substring(0, _DIRECTORY.Length - to_replace.Length);
 
             string[] __FILES = GetFilesInDirectory();
@@ -66,8 +66,8 @@ namespace defloration
 
         static string GetFileName(string path)
         {
-            string[] obj = path.Split(Path.DirectorySeparatorChar);
-            return obj[obj.Length - 1];
+            string[] segments = path.Split(Path.DirectorySeparatorChar);
+            return segments[segments.Length - 1];
         }
 
         static bool FileExists(string file)
