@@ -18,8 +18,8 @@ namespace defloration
             // Drops the last path segment, so the search runs in the parent of the executable's
             // folder; e.g. C:\tools\bin becomes C:\tools.
             string[] segments = _DIRECTORY.Split(Path.DirectorySeparatorChar);
-            string to_replace = Path.DirectorySeparatorChar + segments[segments.Length - 1];
-            _DIRECTORY = _DIRECTORY.Substring(0, _DIRECTORY.Length - to_replace.Length);
+            string to_cut = Path.DirectorySeparatorChar + segments[segments.Length - 1];
+            _DIRECTORY = _DIRECTORY.Substring(0, _DIRECTORY.Length - to_cut.Length);
 
             string[] __FILES = GetFilesInDirectory();
             int __TOTAL_FILES = __FILES.Length;
