@@ -89,9 +89,9 @@ namespace defloration
                 {
                     var width = bitmap.Width;
                     var height = bitmap.Height;
-                    using (var bitmap2 = svgDocument.Draw(width, height))
+                    using (var raster = svgDocument.Draw(width, height))
                     {
-                        bitmap2.Save(newFileName, System.Drawing.Imaging.ImageFormat.Png);
+                        raster.Save(newFileName, System.Drawing.Imaging.ImageFormat.Png);
                     }
                 }
                 return true;
